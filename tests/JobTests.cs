@@ -27,6 +27,8 @@ namespace Loupedeck.TellaLia.Tests
             var log = this.rig.Log();
             Assert.EndsWith(": Starting Loupedeck Plugin v1.0.0.0", log[0]);
             Assert.Contains(log, line => line.EndsWith(": Connected to http://localhost:" + this.rig.App.Port + "/"));
+            // A press of an earlier test may still refresh once, 0.25 s after it.
+            Thread.Sleep(500);
             this.rig.App.Out.WaitFor("^/getInfo ", this.rig.App.Out.Count);
             var started = DateTime.UtcNow;
             this.rig.App.Out.WaitFor("^/getInfo ", this.rig.App.Out.Count);

@@ -10,8 +10,6 @@ namespace Loupedeck
 
     public enum PluginImageSize
     {
-        None,
-        Width60,
         Width90,
     }
 
@@ -37,10 +35,6 @@ namespace Loupedeck
 
     public class PluginLogFile
     {
-        private readonly TextWriter writer;
-
-        public PluginLogFile(TextWriter writer) => this.writer = writer;
-
         public void Verbose(String text) => this.Write("VERBOSE", null, text);
 
         public void Verbose(Exception ex, String text) => this.Write("VERBOSE", ex, text);
@@ -58,7 +52,7 @@ namespace Loupedeck
         public void Error(Exception ex, String text) => this.Write("ERROR", ex, text);
 
         private void Write(String level, Exception ex, String text) =>
-            this.writer.WriteLine(level + ": " + text + (ex == null ? "" : " " + ex));
+            Console.WriteLine(level + ": " + text + (ex == null ? "" : " " + ex));
     }
 
     public static class IoHelpers

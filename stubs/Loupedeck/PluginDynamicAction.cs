@@ -14,20 +14,11 @@ namespace Loupedeck
 
         internal event Action ParametersChangedEvent;
 
-        protected PluginDynamicAction(String displayName, String description, String groupName)
-        {
-            this.DisplayName = displayName;
-            this.Description = description;
-            this.GroupName = groupName;
-        }
+        protected PluginDynamicAction(String displayName) => this.DisplayName = displayName;
 
         public Plugin Plugin { get; internal set; }
 
         public String DisplayName { get; }
-
-        public String Description { get; }
-
-        public String GroupName { get; }
 
         /// <summary>
         /// A copy of the parameters, as name and display name.
@@ -75,12 +66,12 @@ namespace Loupedeck
     public abstract class PluginDynamicCommand : PluginDynamicAction
     {
         protected PluginDynamicCommand()
-            : base(null, null, null)
+            : base(null)
         {
         }
 
         protected PluginDynamicCommand(String displayName, String description, String groupName)
-            : base(displayName, description, groupName)
+            : base(displayName)
         {
         }
     }
@@ -88,12 +79,12 @@ namespace Loupedeck
     public abstract class PluginDynamicAdjustment : PluginDynamicAction
     {
         protected PluginDynamicAdjustment(Boolean hasReset)
-            : base(null, null, null)
+            : base(null)
         {
         }
 
         protected PluginDynamicAdjustment(String displayName, String description, String groupName, Boolean hasReset)
-            : base(displayName, description, groupName)
+            : base(displayName)
         {
         }
 

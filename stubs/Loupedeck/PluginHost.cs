@@ -82,11 +82,10 @@ namespace Loupedeck
                         this.Find(words[1]).RunCommand(parameter);
                         break;
                     case "turn" when words.Length > 2:
-                        var cut = words[2].LastIndexOf(' ');
                         var dial = this.Find(words[1]) as PluginDynamicAdjustment ?? throw new ArgumentException(words[1] + " is no adjustment");
-                        var ticks = Int32.Parse(words[2].Substring(cut + 1));
-                        parameter = cut < 0 ? throw new ArgumentException("turn <Class> <parameter> <ticks>") : words[2].Substring(0, cut);
-                        dial.ApplyAdjustment(parameter == "-" ? null : parameter, ticks);
+                        var cut = words[2].LastIndexOf(' ');
+                        var name = cut < 0 ? throw new ArgumentException("usage: turn <Class> <parameter or -> <ticks>") : words[2].Substring(0, cut);
+                        dial.ApplyAdjustment(name == "-" ? null : name, Int32.Parse(words[2].Substring(cut + 1)));
                         break;
                     case "draw" when words.Length > 1:
                         var action = this.Find(words[1]);
@@ -111,7 +110,7 @@ namespace Loupedeck
             }
             catch (Exception e)
             {
-                this.output.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e).Message);
+                this.output.WriteLine("error: " + e.Message);
             }
             return true;
         }

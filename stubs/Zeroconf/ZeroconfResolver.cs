@@ -47,16 +47,16 @@ namespace Zeroconf
                     {
                         var srv = records.OfType<SRVRecord>().FirstOrDefault(r => r.Name == ptr.DomainName);
                         var address = srv == null ? null : records.OfType<ARecord>().FirstOrDefault(r => r.Name == srv.Target);
-                        if (address == null || !seen.Add(ptr.DomainName + " " + address.Address + " " + srv.Port))
-                        {
-                            continue;
-                        }
-                        var host = new ZeroconfHost(address.Address.ToString(), String.Join(".", ptr.DomainName.Labels) + ".", srv.Port);
+                        var host = address == null ? null : new ZeroconfHost(address.Address.ToString(), String.Join(".", ptr.DomainName.Labels) + ".", srv.Port);
+                        // One call at a time, once for each instance, and none after cancellation.
                         lock (hosts)
                         {
-                            hosts.Add(host);
+                            if (host != null && !cancellationToken.IsCancellationRequested && seen.Add(ptr.DomainName + " " + host.IPAddress + " " + host.Port))
+                            {
+                                hosts.Add(host);
+                                callback?.Invoke(host);
+                            }
                         }
-                        callback?.Invoke(host);
                     }
                 };
                 mdns.Start();
