@@ -124,7 +124,8 @@ namespace Loupedeck.TellaLia.Tests
             this.Host.Load(Path.Combine(AppContext.BaseDirectory, "TellaLia.dll"));
             this.App.Out.WaitFor("^/getSoundDict ");
             this.LogFile = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Logs/RalvodexLive")
-                .Single(file => File.ReadAllText(file).Contains("Connected to http://localhost:" + this.App.Port + "/"));
+                .Where(file => File.ReadAllText(file).Contains("Connected to http://localhost:" + this.App.Port + "/"))
+                .OrderBy(File.GetLastWriteTimeUtc).Last();
         }
 
         public App App { get; set; }

@@ -8,7 +8,6 @@ namespace Loupedeck
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
-    using System.Reflection;
     using System.Runtime.Loader;
 
     public class PluginHost
@@ -27,10 +26,11 @@ namespace Loupedeck
         {
             // The plug-in's own dependencies are found through its deps.json; the SDK types stay
             // the host's.
-            var resolver = new AssemblyDependencyResolver(Path.GetFullPath(pluginPath));
+            var fullPath = Path.GetFullPath(pluginPath);
+            var resolver = new AssemblyDependencyResolver(fullPath);
             AssemblyLoadContext.Default.Resolving += (context, name) =>
                 resolver.ResolveAssemblyToPath(name) is String path ? context.LoadFromAssemblyPath(path) : null;
-            var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.GetFullPath(pluginPath));
+            var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(fullPath);
             var types = assembly.GetTypes().Where(type => !type.IsAbstract).ToList();
             var pluginType = types.First(type => type.IsSubclassOf(typeof(Plugin)));
             this.plugin = (Plugin)Activator.CreateInstance(pluginType);

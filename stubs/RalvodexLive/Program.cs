@@ -49,11 +49,7 @@ namespace RalvodexLive
                 Console.WriteLine(request.RawUrl + " | " + request.Headers["RalvodexLive-UUID"] + " | " +
                                   request.Headers["RalvodexLive-ClientName"] + " | " + request.UserAgent);
                 var status = 200;
-                String body;
-                lock (dataFile)
-                {
-                    body = Answer(request.Url.AbsolutePath.Trim('/'), request.QueryString["bus"]?.ToUpperInvariant(), request);
-                }
+                var body = Answer(request.Url.AbsolutePath.Trim('/'), request);
                 if (body == null)
                 {
                     status = 404;
@@ -75,8 +71,9 @@ namespace RalvodexLive
 
         private static JsonObject Info => data["info"].AsObject();
 
-        private static String Answer(String what, String bus, HttpListenerRequest request)
+        private static String Answer(String what, HttpListenerRequest request)
         {
+            var bus = request.QueryString["bus"]?.ToUpperInvariant();
             // A changed data file is reloaded, and the next getInfo alone reports the change.
             if (File.GetLastWriteTimeUtc(dataFile) != loadedTime)
             {
