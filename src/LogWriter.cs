@@ -47,8 +47,9 @@ namespace Loupedeck.TellaLia
         {
             try
             {
-                // Lines look like "yyyy-MM-dd HH:mm:ss.fff: message".
-                txtWriter.WriteLine(DateTime.Now.ToString("s").Replace("T", " ") + DateTime.Now.ToString(".fff") + ": " + logMessage);
+                // Lines look like "yyyy-MM-dd HH:mm:ss.fff: message", from one clock read.
+                DateTime now = DateTime.Now;
+                txtWriter.WriteLine(now.ToString("s").Replace("T", " ") + now.ToString(".fff") + ": " + logMessage);
                 if (System.Diagnostics.Debugger.IsAttached)
                 {
                     Console.WriteLine(logMessage);

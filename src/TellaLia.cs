@@ -21,9 +21,14 @@ namespace Loupedeck.TellaLia
         /// </summary>
         public string webAddress = null;
         /// <summary>
-        /// Serialises reading and creating the settings file that holds the client UUID.
+        /// Serialises reading and creating the settings file that holds the client UUID, and a
+        /// probe's or Unload's change of the discovery token source, timer and address.
         /// </summary>
         private readonly Object syncLock = new Object();
+        /// <summary>
+        /// Lets one updateInfo run at a time, whether the poll timer or a button started it.
+        /// </summary>
+        private readonly Object updateLock = new Object();
         public Timer timer = null;
         /// <summary>
         /// These caches start as default JsonElements with ValueKind Undefined. updateInfo treats
@@ -76,35 +81,38 @@ namespace Loupedeck.TellaLia
             // Fetch getInfo first, because its "...Changed" keys decide which dictionaries to
             // refetch. info is assigned last, so a poller that sees a change flag also sees the
             // refreshed dictionary.
-            JsonElement newInfo = MakeRequest("getInfo");
-            JsonElement nothing;
-            // Only the presence of the flag is checked, not its value. Undefined also forces a
-            // fetch. The failure placeholder is an object, so it stays cached until the next
-            // change flag.
-            if (newInfo.TryGetProperty("ScenesChanged", out nothing) || scenes.ValueKind != JsonValueKind.Object)
+            lock (updateLock)
             {
-                scenes = MakeRequest("getSceneDict");
-            }
+                JsonElement newInfo = MakeRequest("getInfo");
+                JsonElement nothing;
+                // Only the presence of the flag is checked, not its value. Undefined also forces a
+                // fetch. The failure placeholder is an object, so it stays cached until the next
+                // change flag.
+                if (newInfo.TryGetProperty("ScenesChanged", out nothing) || scenes.ValueKind != JsonValueKind.Object)
+                {
+                    scenes = MakeRequest("getSceneDict");
+                }
 
-            if (newInfo.TryGetProperty("OverlaysChanged", out nothing) || overlays.ValueKind != JsonValueKind.Object)
-            {
-                overlays = MakeRequest("getOverlayDict");
-            }
+                if (newInfo.TryGetProperty("OverlaysChanged", out nothing) || overlays.ValueKind != JsonValueKind.Object)
+                {
+                    overlays = MakeRequest("getOverlayDict");
+                }
 
-            if (newInfo.TryGetProperty("ProfilesChanged", out nothing) || profiles.ValueKind != JsonValueKind.Object)
-            {
-                profiles = MakeRequest("getProfileList");
-            }
+                if (newInfo.TryGetProperty("ProfilesChanged", out nothing) || profiles.ValueKind != JsonValueKind.Object)
+                {
+                    profiles = MakeRequest("getProfileList");
+                }
 
-            if (newInfo.TryGetProperty("AudioFiltersChanged", out nothing) || audiofilters.ValueKind != JsonValueKind.Object)
-            {
-                audiofilters = MakeRequest("getAudioFilterList");
+                if (newInfo.TryGetProperty("AudioFiltersChanged", out nothing) || audiofilters.ValueKind != JsonValueKind.Object)
+                {
+                    audiofilters = MakeRequest("getAudioFilterList");
+                }
+                if (newInfo.TryGetProperty("SoundEffectsChanged", out nothing) || soundeffects.ValueKind != JsonValueKind.Object)
+                {
+                    soundeffects = MakeRequest("getSoundDict");
+                }
+                info = newInfo;
             }
-            if (newInfo.TryGetProperty("SoundEffectsChanged", out nothing) || soundeffects.ValueKind != JsonValueKind.Object)
-            {
-                soundeffects = MakeRequest("getSoundDict");
-            }
-            info = newInfo;
         }
 
         // Called whenever we connect to Ralvodex
@@ -148,22 +156,30 @@ namespace Loupedeck.TellaLia
             // Cancels any earlier discovery and stops polling before starting over. webAddress
             // stays null until callback finds the app again.
             log.RalvodexLog("probing");
-            if (cancellationSource != null) { cancellationSource.Cancel(); }
-            if (timer != null)
+            lock (syncLock)
             {
-                timer.Dispose();
-                timer = null;
+                if (cancellationSource != null) { cancellationSource.Cancel(); }
+                if (timer != null)
+                {
+                    timer.Dispose();
+                    timer = null;
+                }
+                webAddress = null;
+                cancellationSource = new CancellationTokenSource();
             }
-            webAddress = null;
-            cancellationSource = new CancellationTokenSource();
             NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
             try { 
                 // The one-year scan time keeps the resolve listening until callback cancels it.
-                // Cancellation ends it with an exception, which the catch absorbs.
+                // Cancellation ends it with an exception, which the first catch absorbs. Any other
+                // failure is logged.
                 var results = await ZeroconfResolver.ResolveAsync("_ecammliveremote._tcp.local.", new TimeSpan(365, 0 ,0), 2, 2000, callback, cancellationSource.Token, interfaces);
             }
-            catch
+            catch (OperationCanceledException)
             {
+            }
+            catch (Exception e)
+            {
+                log.RalvodexLog(e.ToString());
             }
         }
 
@@ -260,6 +276,12 @@ namespace Loupedeck.TellaLia
 
         public override void Unload()
         {
+            // Ends a running discovery and stops polling.
+            lock (syncLock)
+            {
+                if (cancellationSource != null) { cancellationSource.Cancel(); }
+                if (timer != null) { timer.Dispose(); }
+            }
         }
 
         public override Boolean UsesApplicationApiOnly => true;

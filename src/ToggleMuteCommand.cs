@@ -14,6 +14,8 @@ namespace Loupedeck.TellaLia
         public Dictionary <string, bool> mutes;
         public Dictionary <string, Timer> timers;
 
+        private readonly object syncLock = new object();
+
         public ToggleMuteCommand() : base()
         {
             // Initialize the commands with additional parameters.
@@ -51,10 +53,13 @@ namespace Loupedeck.TellaLia
 
             // Clearing cached info makes update skip until info is refreshed, so an older poll
             // cannot flip the new state back.
-            p.info = default;
-            // Toggles locally without waiting for the app. This relies on GetCommandDisplayName
-            // having created the entry.
-            mutes[actionParameter] = !mutes[actionParameter];
+            lock(syncLock)
+            {
+                p.info = default;
+                // Toggles locally without waiting for the app. This relies on GetCommandDisplayName
+                // having created the entry.
+                mutes[actionParameter] = !mutes[actionParameter];
+            }
 
             base.ActionImageChanged(actionParameter);
         }
@@ -68,13 +73,16 @@ namespace Loupedeck.TellaLia
 
             // The timer and the initial unmuted state are created the first time each bus is
             // displayed. Polling starts after 3 s and repeats every 3 s.
-            if (!timers.ContainsKey(actionParameter))
+            lock(syncLock)
             {
-                timers[actionParameter] = new Timer((_) =>
+                if (!timers.ContainsKey(actionParameter))
                 {
-                    update(actionParameter);
-                }, null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
-                mutes[actionParameter] = false;
+                    timers[actionParameter] = new Timer((_) =>
+                    {
+                        update(actionParameter);
+                    }, null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
+                    mutes[actionParameter] = false;
+                }
             }
 
             // Any parameter not matched below, including "mic", gets the title "Mic".
@@ -149,7 +157,10 @@ namespace Loupedeck.TellaLia
             }
 
             // The label names what a press will do. For example, a muted mic shows "Unmute\nMic".
-            return (mutes.ContainsKey(actionParameter) && mutes[actionParameter] ? "Unmute\n" : "Mute\n") + title;
+            lock(syncLock)
+            {
+                return (mutes.ContainsKey(actionParameter) && mutes[actionParameter] ? "Unmute\n" : "Mute\n") + title;
+            }
         }
 
         public void update(string actionParameter)
@@ -158,16 +169,19 @@ namespace Loupedeck.TellaLia
 
             string key = "MUTE_" + actionParameter.ToUpper();
 
-            if (p.info.ValueKind == JsonValueKind.Object && p.info.TryGetProperty(key, out JsonElement found))
+            lock(syncLock)
             {
-                // Only the exact string "yes" counts as muted. Any other value counts as unmuted.
-                bool mute = string.Equals(found.GetString(), "yes");
-
-                // The image is redrawn only when the polled state differs from the shown one.
-                if (mute != mutes[actionParameter])
+                if (p.info.ValueKind == JsonValueKind.Object && p.info.TryGetProperty(key, out JsonElement found))
                 {
-                    mutes[actionParameter] = mute;
-                    base.ActionImageChanged(actionParameter);
+                    // Only the exact string "yes" counts as muted. Any other value counts as unmuted.
+                    bool mute = string.Equals(found.GetString(), "yes");
+
+                    // The image is redrawn only when the polled state differs from the shown one.
+                    if (mute != mutes[actionParameter])
+                    {
+                        mutes[actionParameter] = mute;
+                        base.ActionImageChanged(actionParameter);
+                    }
                 }
             }
         }

@@ -127,6 +127,7 @@ namespace Loupedeck.TellaLia
         protected override void ApplyAdjustment(string actionParameter, int ticks)
         {
             TellaLia p = (base.Plugin as TellaLia);
+            int volume;
 
             lock(syncLock)
             {
@@ -155,10 +156,12 @@ namespace Loupedeck.TellaLia
                 {
                     volumes[actionParameter] = 0;
                 }
+                volume = volumes[actionParameter];
             }
 
-            // Sent outside the lock and not awaited, so the dial never waits for the app.
-            _ = p.MakeRequest("setVolume?bus=" + actionParameter + "&volume=" + volumes[actionParameter].ToString());
+            // Sent outside the lock with the level taken inside it, so a poll that marks the level
+            // unknown meanwhile neither waits for the app nor changes what is sent.
+            _ = p.MakeRequest("setVolume?bus=" + actionParameter + "&volume=" + volume.ToString());
 
             // Clearing cached info makes the next update mark the level unknown. The next turn
             // then fetches it again through getVolume.
