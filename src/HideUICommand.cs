@@ -46,9 +46,8 @@ namespace Loupedeck.TellaLia
                 }, null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
                 title = "HideUI";
             }
-            var image = BitmapImage.FromResource(System.Reflection.Assembly.GetExecutingAssembly(),
-                                                 "Loupedeck.TellaLia.Images." + title + ".png");
-            return image;
+            return BitmapImage.FromResource(System.Reflection.Assembly.GetExecutingAssembly(),
+                                            "Loupedeck.TellaLia.Images." + title + ".png");
         }
 
         public void update(String actionParameter)

@@ -44,7 +44,6 @@ namespace Loupedeck.TellaLia
 
         protected override BitmapImage GetCommandImage(String actionParameter, PluginImageSize imageSize)
         {
-            var plugin = (TellaLia)this.Plugin;
             // The refresh timer is created on the first image request. Pause is the default image
             // until the first update.
             if (timer == null)
@@ -54,9 +53,8 @@ namespace Loupedeck.TellaLia
                 }, null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
                 title = "Pause";
             }
-            var image = BitmapImage.FromResource(System.Reflection.Assembly.GetExecutingAssembly(),
-                                                 "Loupedeck.TellaLia.Images." + title + ".png");
-            return image;
+            return BitmapImage.FromResource(System.Reflection.Assembly.GetExecutingAssembly(),
+                                            "Loupedeck.TellaLia.Images." + title + ".png");
         }
 
         public void update(String actionParameter)

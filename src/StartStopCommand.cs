@@ -69,8 +69,7 @@ namespace Loupedeck.TellaLia
             }
 
             // title must name an embedded image. update maps "Go Live" and "New" to GoLive.
-            BitmapImage image = BitmapImage.FromResource(Assembly.GetExecutingAssembly(), "Loupedeck.TellaLia.Images." + title + ".png");
-            return image;
+            return BitmapImage.FromResource(Assembly.GetExecutingAssembly(), "Loupedeck.TellaLia.Images." + title + ".png");
         }
 
         protected override string GetCommandDisplayName(string actionParameter, PluginImageSize imageSize)

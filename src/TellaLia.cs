@@ -146,7 +146,7 @@ namespace Loupedeck.TellaLia
             }
             else
             {
-                log.RalvodexLog(zeroconfigHost.IPAddress + " didn't match " + string.Join(", ", localIPs.ToArray()) + "!");
+                log.RalvodexLog(zeroconfigHost.IPAddress + " didn't match " + string.Join(", ", localIPs) + "!");
             }
         }
 
@@ -172,7 +172,7 @@ namespace Loupedeck.TellaLia
                 // The one-year scan time keeps the resolve listening until callback cancels it.
                 // Cancellation ends it with an exception, which the first catch absorbs. Any other
                 // failure is logged.
-                var results = await ZeroconfResolver.ResolveAsync("_ecammliveremote._tcp.local.", new TimeSpan(365, 0 ,0), 2, 2000, callback, cancellationSource.Token, interfaces);
+                await ZeroconfResolver.ResolveAsync("_ecammliveremote._tcp.local.", new TimeSpan(365, 0 ,0), 2, 2000, callback, cancellationSource.Token, interfaces);
             }
             catch (OperationCanceledException)
             {
@@ -188,8 +188,7 @@ namespace Loupedeck.TellaLia
         {
             // Placeholder returned on every failure path. Callers see ValueKind Object but none of
             // the keys they expect.
-            var doc = JsonDocument.Parse("{\"nothing\":\"here\"}");
-            var ret = doc.RootElement;
+            var ret = JsonDocument.Parse("{\"nothing\":\"here\"}").RootElement;
             string text = null;
             if (webAddress != null)
             {
@@ -232,9 +231,7 @@ namespace Loupedeck.TellaLia
                                 // A body that isn't JSON is logged and yields the placeholder
                                 // without starting a new probe.
                                 try{
-                                    var resultDoc = JsonDocument.Parse(text);
-                                    var resultRet = resultDoc.RootElement;
-                                    return resultRet;
+                                    return JsonDocument.Parse(text).RootElement;
                                 } catch (Exception e) {
                                     log.RalvodexLog("not JSON: " + text);
                                     return ret;
@@ -260,8 +257,7 @@ namespace Loupedeck.TellaLia
         public override void Load()
         {
             // The assembly version goes into the User-Agent and the first log line.
-            System.Version vers = this.Assembly.GetName().Version;
-            versionString = vers.ToString();
+            versionString = this.Assembly.GetName().Version.ToString();
             log = new LogWriter("Starting Loupedeck Plugin v" + versionString);
             try 
             {
