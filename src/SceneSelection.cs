@@ -13,7 +13,6 @@ namespace Loupedeck.TellaLia
         {
             TellaLia p = (base.Plugin as TellaLia);
 
-            #pragma warning disable CS4014
             // A tick count of zero or less sends "up". A positive count sends "down".
             p.MakeRequest("setSceneList?action=" + (ticks < 1 ? "up" : "down"));
         }
@@ -22,7 +21,6 @@ namespace Loupedeck.TellaLia
         {
             TellaLia p = (base.Plugin as TellaLia);
 
-            #pragma warning disable CS4014
             p.MakeRequest("setSceneList?action=pick");
         }
     }

@@ -14,7 +14,6 @@ namespace Loupedeck.TellaLia
         {
             TellaLia p = (base.Plugin as TellaLia);
 
-            #pragma warning disable CS4014
             // A tick count of zero or less sends "up". A positive count sends "down".
             p.MakeRequest("setSoundList?action=" + (ticks < 1 ? "up" : "down"));
         }
@@ -23,7 +22,6 @@ namespace Loupedeck.TellaLia
         {
             TellaLia p = (base.Plugin as TellaLia);
 
-            #pragma warning disable CS4014
             p.MakeRequest("setSoundList?action=pick");
         }
     }

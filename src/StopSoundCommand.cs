@@ -15,7 +15,6 @@ namespace Loupedeck.TellaLia
         {
             TellaLia p = (base.Plugin as TellaLia);
 
-            #pragma warning disable CS4014
             p.MakeRequest("setSoundStop");
         }
 
