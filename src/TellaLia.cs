@@ -139,7 +139,7 @@ namespace Loupedeck.TellaLia
             {
                 webAddress = "http://localhost:" + zeroconfigHost.Services[SERVICE].Port + "/";
                 // Ends the discovery run once a match is found, because the resolve is otherwise
-                // given a year.
+                // given 365 hours.
                 cancellationSource.Cancel();
                 log.RalvodexLog("Connected to " + webAddress);
                 resolved();
@@ -169,7 +169,7 @@ namespace Loupedeck.TellaLia
             }
             NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
             try { 
-                // The one-year scan time keeps the resolve listening until callback cancels it.
+                // The 365-hour scan time keeps the resolve listening until callback cancels it.
                 // Cancellation ends it with an exception, which the first catch absorbs. Any other
                 // failure is logged.
                 await ZeroconfResolver.ResolveAsync("_ecammliveremote._tcp.local.", new TimeSpan(365, 0 ,0), 2, 2000, callback, cancellationSource.Token, interfaces);
