@@ -42,10 +42,10 @@ namespace Loupedeck.TellaLia
                         {
                             firstRun = false;
                             RemoveAllParameters();
-                            foreach (JsonProperty oversel in overlays.EnumerateObject())
+                            foreach (JsonProperty overlay in overlays.EnumerateObject())
                             {
                                 JsonElement val, nameDoc, titleDoc, isMovieDoc, isWebMDoc;
-                                if (overlays.TryGetProperty(oversel.Name, out val) && val.ValueKind == JsonValueKind.Object)
+                                if (overlays.TryGetProperty(overlay.Name, out val) && val.ValueKind == JsonValueKind.Object)
                                 {
                                     if (val.TryGetProperty("UUID", out nameDoc) && val.TryGetProperty("title", out titleDoc) &&
                                        val.TryGetProperty("IsMovie", out isMovieDoc) && val.TryGetProperty("IsWebM", out isWebMDoc))
