@@ -29,10 +29,15 @@ namespace Loupedeck.TellaLia.Tests
             Assert.Contains(log, line => line.EndsWith(": Connected to http://localhost:" + this.rig.App.Port + "/"));
             // A press of an earlier test may still refresh once, 0.25 s after it.
             Thread.Sleep(500);
-            this.rig.App.Out.WaitFor("^/getInfo ", this.rig.App.Out.Count);
-            var started = DateTime.UtcNow;
-            this.rig.App.Out.WaitFor("^/getInfo ", this.rig.App.Out.Count);
-            Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 2.5, 3.5);
+            var seen = new DateTime[4];
+            for (var i = 0; i < seen.Length; i++)
+            {
+                this.rig.App.Out.WaitFor("^/getInfo ", this.rig.App.Out.Count);
+                seen[i] = DateTime.UtcNow;
+            }
+            // The middle one of three intervals, as a busy machine can delay any one request by a second.
+            var intervals = seen.Skip(1).Select((time, i) => (time - seen[i]).TotalSeconds).OrderBy(seconds => seconds);
+            Assert.InRange(intervals.ElementAt(1), 2.5, 3.5);
         }
 
         [Fact]
